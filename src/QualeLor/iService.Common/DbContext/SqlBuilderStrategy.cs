@@ -5,7 +5,6 @@ using System.Text;
 using System.Reflection;
 using System.Data;
 
-using QualeLor.iService.Common;
 
 namespace QualeLor.iService.Data.Common {
     public class OracleSqlBuilderStrategy<T> : ISqlBuilderStrategy<T[]> where T : class, new() {

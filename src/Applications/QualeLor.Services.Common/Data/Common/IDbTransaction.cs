@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Data;
+using System.Xml.Linq;
 
 namespace QualeLor.iService.Data.Common
 {
@@ -61,4 +63,14 @@ namespace QualeLor.iService.Data.Common
         /// <returns>返回生成的SQL List</returns>
         List<string> BuildSql(T source, DbDirections direction);
     }
+
+    /// <summary>
+    /// DataTable的SQL Builder 策略
+    /// </summary>
+    public interface IDataTableSqlBuilderStrategy : ISqlBuilderStrategy<DataTable> { }
+
+    /// <summary>
+    /// Xml文档的SQL Builder 策略
+    /// </summary>
+    public interface IXmlSqlBuilderStrategy : ISqlBuilderStrategy<XDocument> { }
 }
