@@ -1,0 +1,23 @@
+using System.Data.Odbc;
+using System.Data.SqlClient;
+using Xunit;
+
+namespace QualeLor.iService.Data.Common.Tests
+{
+    public class ConnectionStringsTests
+    {
+        [Fact]
+        public void EncryptedPasswordsAreDecryptedForEachProvider()
+        {
+            Assert.True(ConnectionStrings.ForeceCrypt);
+
+            var odbc = new OdbcConnectionStringBuilder(ConnectionFactory.CreateConnection(TestDb.Name).ConnectionString);
+            Assert.Equal("qualelor", odbc["Pwd"]);
+
+            ConnectionSetting sqlServer = ConnectionStrings.Get("SqlServer");
+            Assert.Equal("System.Data.SqlClient", sqlServer.ProviderName);
+            Assert.Equal("qualelor", new SqlConnectionStringBuilder(sqlServer.ConnectionString).Password);
+            Assert.IsType<SqlConnection>(ConnectionFactory.CreateConnection("SqlServer"));
+        }
+    }
+}
