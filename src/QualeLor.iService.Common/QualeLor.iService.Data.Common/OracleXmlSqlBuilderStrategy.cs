@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -54,7 +55,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         protected virtual List<string> BuildInsertSql(XDocument source)
         {
-            return new List<string>();
+            return BuildDataTableSql(source, DbDirections.Insert);
         }
         /// <summary>
         /// 构建更新Sql语句
@@ -63,7 +64,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         protected virtual List<string> BuildUpdateSql(XDocument source)
         {            
-            return new List<string>();
+            return BuildDataTableSql(source, DbDirections.Update);
         }
 
         /// <summary>
@@ -73,7 +74,21 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         protected virtual List<string> BuildDeleteSql(XDocument source)
         {
-            return new List<string>();
+            return BuildDataTableSql(source, DbDirections.Delete);
+        }
+
+        /// <summary>
+        /// 按DataSet格式(可含内联架构)读取Xml文档，每个DataTable交由Oracle DataTable策略生成Sql语句
+        /// </summary>
+        /// <param name="source">来源对象</param>
+        /// <param name="direction">数据操作方向</param>
+        /// <returns></returns>
+        private List<string> BuildDataTableSql(XDocument source, DbDirections direction)
+        {
+            DataSet dataSet = new DataSet();
+            dataSet.ReadXml(source.CreateReader());
+            OracleDataTableSqlBuilderStrategy builder = new OracleDataTableSqlBuilderStrategy(Context);
+            return dataSet.Tables.Cast<DataTable>().SelectMany(table => builder.BuildSql(table, direction)).ToList();
         }
         #endregion
     }
