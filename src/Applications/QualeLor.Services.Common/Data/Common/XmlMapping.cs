@@ -60,7 +60,7 @@ namespace QualeLor.iService.Data.Common
 
         [DefaultValue(true)]
         [XmlAttribute("Visible")]
-        public bool Visible { get; set; }
+        public bool Visible { get; set; } = true;
 
         [XmlElement("XmlElement")]
         public XmlElement[] Items { get; set; }
