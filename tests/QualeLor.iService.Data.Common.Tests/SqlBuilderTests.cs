@@ -18,6 +18,15 @@ namespace QualeLor.iService.Data.Common.Tests
         public string Note { get; set; }
     }
 
+    [Table("builder_event")]
+    public class BuilderEvent
+    {
+        [Keyword]
+        public DateTime At { get; set; }
+        public bool Done { get; set; }
+        public DateTime Due { get; set; }
+    }
+
     [Table("builder_nokey")]
     public class BuilderNoKey
     {
@@ -40,7 +49,7 @@ namespace QualeLor.iService.Data.Common.Tests
 
         private static DataTable Table(bool withKey)
         {
-            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             DataTable table = new DataTable("builder_table");
             table.Columns.Add("Id", typeof(int));
             table.Columns.Add("Name", typeof(string));
@@ -130,8 +139,10 @@ namespace QualeLor.iService.Data.Common.Tests
             Assert.Equal(updates, DataTableSql(DbTypes.Oracle, table, DbDirections.Update));
             Assert.Equal(deletes, DataTableSql(DbTypes.Oracle, table, DbDirections.Delete));
 
-            Assert.Equal(new[] { insert1, insert2 }, DataTableSql(DbTypes.SqlServer, table, DbDirections.Insert));
-            Assert.Equal(updates, DataTableSql(DbTypes.SqlServer, table, DbDirections.Update));
+            Assert.Equal(new[] { "INSERT INTO builder_table(Id,Name,Born) VALUES('1','O''Brien',CONVERT(DATETIME, '2026-12-10 08:30:00', 120))", "INSERT INTO builder_table(Id,Name,Born) VALUES('2','Ann',CONVERT(DATETIME, '2000-01-02 03:04:05', 120))" },
+                DataTableSql(DbTypes.SqlServer, table, DbDirections.Insert));
+            Assert.Equal(new[] { "BEGIN UPDATE builder_table SET Name='O''Brien',Born=CONVERT(DATETIME, '2026-12-10 08:30:00', 120) WHERE Id=1; UPDATE builder_table SET Name='Ann',Born=CONVERT(DATETIME, '2000-01-02 03:04:05', 120) WHERE Id=2;  END;" },
+                DataTableSql(DbTypes.SqlServer, table, DbDirections.Update));
             Assert.Equal(deletes, DataTableSql(DbTypes.SqlServer, table, DbDirections.Delete));
 
             Assert.Equal(new[] { "INSERT INTO builder_table(Id,Name,Born) VALUES(1,'O''Brien','2026-12-10 08:30:00')", "INSERT INTO builder_table(Id,Name,Born) VALUES(2,'Ann','2000-01-02 03:04:05')" },
@@ -142,13 +153,102 @@ namespace QualeLor.iService.Data.Common.Tests
         }
 
         [Fact]
-        public void DataTableWithoutPrimaryKeyGivesNoUpdateAndDeletesAll()
+        public void DataTableWithoutPrimaryKeyGivesNoUpdateOrDelete()
         {
             DataTable table = Table(false);
             foreach (DbTypes db in AllTypes)
             {
                 Assert.Empty(DataTableSql(db, table, DbDirections.Update));
-                Assert.Equal(new[] { "DELETE FROM builder_table" }, DataTableSql(db, table, DbDirections.Delete));
+                Assert.Empty(DataTableSql(db, table, DbDirections.Delete));
+            }
+        }
+
+        [Fact]
+        public void EntityDatesKeysAndOtherTypesForEachDatabase()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            BuilderEvent[] events = { new BuilderEvent { At = new DateTime(2026, 12, 10, 8, 30, 0), Done = true, Due = new DateTime(2000, 1, 2, 3, 4, 5) } };
+            const string at = "TO_DATE('2026-12-10 08:30:00', 'yyyy-mm-dd hh24:mi:ss')", due = "TO_DATE('2000-01-02 03:04:05', 'yyyy-mm-dd hh24:mi:ss')";
+            const string sqlServerAt = "CONVERT(DATETIME, '2026-12-10 08:30:00', 120)", sqlServerDue = "CONVERT(DATETIME, '2000-01-02 03:04:05', 120)";
+            var expected = new[]
+            {
+                new { Db = DbTypes.Oracle, Insert = "BEGIN INSERT INTO builder_event(At,Done,Due) VALUES(" + at + ",'True'," + due + ");  END;",
+                    Update = "BEGIN UPDATE builder_event SET Done='True',Due=" + due + " WHERE At=" + at + ";  END;", Delete = "BEGIN DELETE FROM builder_event WHERE At=" + at + ";  END;" },
+                new { Db = DbTypes.SqlServer, Insert = "INSERT INTO builder_event(At,Done,Due) VALUES(" + sqlServerAt + ",'True'," + sqlServerDue + ")",
+                    Update = "UPDATE builder_event SET Done='True',Due=" + sqlServerDue + " WHERE At=" + sqlServerAt, Delete = "DELETE FROM builder_event WHERE At=" + sqlServerAt },
+                new { Db = DbTypes.DB2, Insert = "INSERT INTO builder_event(At,Done,Due) VALUES(" + at + ",'True'," + due + ")",
+                    Update = "UPDATE builder_event SET Done='True',Due=" + due + " WHERE At=" + at, Delete = "DELETE FROM builder_event WHERE At=" + at },
+            };
+            foreach (var e in expected)
+            {
+                ISqlBuilderStrategy<BuilderEvent[]> builder = DbSqlBuilderStrategyFactory.CreateBuilder<BuilderEvent>(e.Db, new DbContext());
+                Assert.Equal(new[] { e.Insert }, builder.BuildSql(events, DbDirections.Insert));
+                Assert.Equal(new[] { e.Update }, builder.BuildSql(events, DbDirections.Update));
+                Assert.Equal(new[] { e.Delete }, builder.BuildSql(events, DbDirections.Delete));
+            }
+        }
+
+        private static DataTable KindsTable()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            DataTable table = new DataTable("builder_kinds");
+            table.Columns.Add("Code", typeof(short));
+            table.Columns.Add("At", typeof(DateTime));
+            table.Columns.Add("Done", typeof(bool));
+            table.Columns.Add("Score", typeof(decimal));
+            table.Columns.Add("Name", typeof(string));
+            table.PrimaryKey = new[] { table.Columns["Code"], table.Columns["At"] };
+            table.Rows.Add(7, new DateTime(2026, 12, 10, 8, 30, 0), true, 1.5m, "O'Brien");
+            table.Rows.Add(8, new DateTime(2000, 1, 2, 3, 4, 5), false, null, null);
+            return table;
+        }
+
+        [Fact]
+        public void DataTableKeysOfAnyTypeAndNullsForOracleAndSqlServer()
+        {
+            DataTable table = KindsTable();
+            const string at7 = "TO_DATE('2026-12-10 08:30:00', 'yyyy-mm-dd hh24:mi:ss')", at8 = "TO_DATE('2000-01-02 03:04:05', 'yyyy-mm-dd hh24:mi:ss')";
+            Assert.Equal(new[] { "BEGIN UPDATE builder_kinds SET Done='True',Score='1.5',Name='O''Brien' WHERE Code='7' and At=" + at7
+                + "; UPDATE builder_kinds SET Done='False',Score='',Name='' WHERE Code='8' and At=" + at8 + ";  END;" }, DataTableSql(DbTypes.Oracle, table, DbDirections.Update));
+            Assert.Equal(new[] { "BEGIN DELETE FROM builder_kinds WHERE Code='7' and At=" + at7 + "; DELETE FROM builder_kinds WHERE Code='8' and At=" + at8 + ";  END;" },
+                DataTableSql(DbTypes.Oracle, table, DbDirections.Delete));
+
+            Assert.Equal(new[] { "INSERT INTO builder_kinds(Code,At,Done,Score,Name) VALUES('7',CONVERT(DATETIME, '2026-12-10 08:30:00', 120),'True','1.5','O''Brien')",
+                "INSERT INTO builder_kinds(Code,At,Done,Score,Name) VALUES('8',CONVERT(DATETIME, '2000-01-02 03:04:05', 120),'False',NULL,NULL)" }, DataTableSql(DbTypes.SqlServer, table, DbDirections.Insert));
+            Assert.Equal(new[] { "BEGIN UPDATE builder_kinds SET Done='True',Score='1.5',Name='O''Brien' WHERE Code='7' and At=CONVERT(DATETIME, '2026-12-10 08:30:00', 120)"
+                + "; UPDATE builder_kinds SET Done='False',Score=NULL,Name=NULL WHERE Code='8' and At=CONVERT(DATETIME, '2000-01-02 03:04:05', 120);  END;" }, DataTableSql(DbTypes.SqlServer, table, DbDirections.Update));
+            Assert.Equal(new[] { "BEGIN DELETE FROM builder_kinds WHERE Code='7' and At=CONVERT(DATETIME, '2026-12-10 08:30:00', 120); DELETE FROM builder_kinds WHERE Code='8' and At=CONVERT(DATETIME, '2000-01-02 03:04:05', 120);  END;" },
+                DataTableSql(DbTypes.SqlServer, table, DbDirections.Delete));
+        }
+
+        [Fact]
+        public void DB2DataTableSqlWithKeysOfAnyTypeAndNullsRunsOnTheDatabase()
+        {
+            TestDb.Run("DROP TABLE IF EXISTS builder_kinds", "CREATE TABLE builder_kinds(Code SMALLINT, At TIMESTAMP, Done BOOLEAN, Score NUMERIC(5,2), Name VARCHAR(20), PRIMARY KEY(Code, At))");
+            try
+            {
+                DataTable table = KindsTable();
+                string[] inserts = DataTableSql(DbTypes.DB2, table, DbDirections.Insert);
+                Assert.Equal(new[] { "INSERT INTO builder_kinds(Code,At,Done,Score,Name) VALUES('7','2026-12-10 08:30:00','True',1.5,'O''Brien')",
+                    "INSERT INTO builder_kinds(Code,At,Done,Score,Name) VALUES('8','2000-01-02 03:04:05','False',NULL,NULL)" }, inserts);
+                Assert.True(DbHelper.ExecuteSqlQuery(TestDb.Name, inserts, new DbResult()));
+
+                table.Rows[0]["Score"] = DBNull.Value;
+                table.Rows[1]["Score"] = 2.25m;
+                string[] updates = DataTableSql(DbTypes.DB2, table, DbDirections.Update);
+                Assert.Equal("UPDATE builder_kinds SET Done='True',Score=NULL,Name='O''Brien' WHERE Code='7' and At='2026-12-10 08:30:00'", updates[0]);
+                Assert.True(DbHelper.ExecuteSqlQuery(TestDb.Name, updates, new DbResult()));
+
+                string[] deletes = DataTableSql(DbTypes.DB2, table, DbDirections.Delete);
+                Assert.Equal("DELETE FROM builder_kinds WHERE Code='7' and At='2026-12-10 08:30:00'", deletes[0]);
+                Assert.True(DbHelper.ExecuteSqlQuery(TestDb.Name, deletes.Take(1), new DbResult()));
+
+                DataTable rows = DbHelper.ExecuteDataTableQuery(TestDb.Name, "SELECT code, score, name FROM builder_kinds", new DbResult());
+                Assert.Equal(new object[] { (short)8, 2.25m, DBNull.Value }, rows.Rows.Cast<DataRow>().Single().ItemArray);
+            }
+            finally
+            {
+                TestDb.Run("DROP TABLE builder_kinds");
             }
         }
 

@@ -3,6 +3,7 @@ namespace QualeLor.iService.Data.Common
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.Linq;
     using System.Text;
 
@@ -46,13 +47,13 @@ namespace QualeLor.iService.Data.Common
         }
 
         /// <summary>
-        /// 转义字符串值中的单引号
+        /// 转义字符串值中的单引号，日期写作yyyy-MM-dd HH:mm:ss，数值不随区域设置
         /// </summary>
         /// <param name="values">参数值</param>
         /// <returns>返回转义后的参数值</returns>
         private static object[] EscapeValues(object[] values)
         {
-            return values.Select(v => v is string ? (object)((string)v).Replace("'", "''") : v).ToArray();
+            return values.Select(v => v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)Convert.ToString(v, CultureInfo.InvariantCulture).Replace("'", "''")).ToArray();
         }
 
         #region 构造Sql语句
@@ -70,7 +71,7 @@ namespace QualeLor.iService.Data.Common
             List<string> sqlList = new List<string>();
             foreach (DataRow row in source.Rows)
             {
-                sqlList.Add(string.Format(sql, EscapeValues(row.ItemArray)));
+                sqlList.Add(sql.FormatRow(row.ItemArray, EscapeValues));
             }
 
             return sqlList;
@@ -99,9 +100,8 @@ namespace QualeLor.iService.Data.Common
                         break;
                     case "STRING":
                     case "DATETIME":
-                        sbItem.AppendFormat("'{0}{1}{2}',", "{", index, "}");
-                        break;
                     default:
+                        sbItem.AppendFormat("'{0}{1}{2}',", "{", index, "}");
                         break;
                 }
 
@@ -144,9 +144,8 @@ namespace QualeLor.iService.Data.Common
                         break;
                     case "STRING":
                     case "DATETIME":
-                        sb.AppendFormat("{0}='{1}{2}{3}',", col.ColumnName, "{", index, "}");
-                        break;
                     default:
+                        sb.AppendFormat("{0}='{1}{2}{3}',", col.ColumnName, "{", index, "}");
                         break;
                 }
 
@@ -161,6 +160,7 @@ namespace QualeLor.iService.Data.Common
                 {
                     case "STRING":
                     case "DATETIME":
+                    default:
                         whereExp += string.Format("{0}='{1}{2}{3}' and ", dc.ColumnName, "{", index, "}");
                         break;
                     case "INT32":
@@ -168,8 +168,6 @@ namespace QualeLor.iService.Data.Common
                     case "DECIMAL":
                     case "DOUBLE":
                         whereExp += string.Format("{0}={1}{2}{3} and ", dc.ColumnName, "{", index, "}");
-                        break;
-                    default:
                         break;
                 }
 
@@ -193,7 +191,7 @@ namespace QualeLor.iService.Data.Common
                     updateList.Add(row[dc.ColumnName]);
                 }
 
-                sqlList.Add(string.Format(sql, EscapeValues(updateList.ToArray())));
+                sqlList.Add(sql.FormatRow(updateList.ToArray(), EscapeValues));
             }
 
             return sqlList;
@@ -209,10 +207,7 @@ namespace QualeLor.iService.Data.Common
             List<string> sqlList = new List<string>();
             DataColumn[] primaryKeys = source.PrimaryKey;
             if (primaryKeys == null || primaryKeys.Length == 0)
-            {
-                sqlList.Add(string.Format("DELETE FROM {0}", source.TableName));
                 return sqlList;
-            }
 
             int index = 0;
             string whereExp = "";
@@ -222,6 +217,7 @@ namespace QualeLor.iService.Data.Common
                 {
                     case "STRING":
                     case "DATETIME":
+                    default:
                         whereExp += string.Format("{0}='{1}{2}{3}' and ", dc.ColumnName, "{", index, "}");
                         break;
                     case "INT32":
@@ -229,8 +225,6 @@ namespace QualeLor.iService.Data.Common
                     case "DECIMAL":
                     case "DOUBLE":
                         whereExp += string.Format("{0}={1}{2}{3} and ", dc.ColumnName, "{", index, "}");
-                        break;
-                    default:
                         break;
                 }
 

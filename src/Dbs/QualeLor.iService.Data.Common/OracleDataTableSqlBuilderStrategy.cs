@@ -3,6 +3,7 @@ namespace QualeLor.iService.Data.Common
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.Linq;
     using System.Text;
 
@@ -46,13 +47,13 @@ namespace QualeLor.iService.Data.Common
         }
 
         /// <summary>
-        /// 转义字符串值中的单引号
+        /// 转义字符串值中的单引号，日期写作yyyy-MM-dd HH:mm:ss，数值不随区域设置
         /// </summary>
         /// <param name="values">参数值</param>
         /// <returns>返回转义后的参数值</returns>
         private static object[] EscapeValues(object[] values)
         {
-            return values.Select(v => v is string ? (object)((string)v).Replace("'", "''") : v).ToArray();
+            return values.Select(v => v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)Convert.ToString(v, CultureInfo.InvariantCulture).Replace("'", "''")).ToArray();
         }
 
         #region 构造Sql语句
@@ -135,12 +136,11 @@ namespace QualeLor.iService.Data.Common
                     case "INT64":
                     case "DECIMAL":
                     case "DOUBLE":
+                    default:
                         sb.AppendFormat("{0}='{1}{2}{3}',", col.ColumnName, "{", index, "}");
                         break;
                     case "DATETIME":
                         sb.AppendFormat("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss'),", col.ColumnName, "{", index, "}");
-                        break;
-                    default:
                         break;
                 }
 
@@ -154,16 +154,17 @@ namespace QualeLor.iService.Data.Common
                 switch (dc.DataType.Name.ToUpper())
                 {
                     case "STRING":
+                    default:
                         whereExp += string.Format("{0}='{1}{2}{3}' and ", dc.ColumnName, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         whereExp += string.Format("{0}={1}{2}{3} and ", dc.ColumnName, "{", index, "}");
                         break;
-                    default:
+                    case "DATETIME":
+                        whereExp += string.Format("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss') and ", dc.ColumnName, "{", index, "}");
                         break;
                 }
 
@@ -205,10 +206,7 @@ namespace QualeLor.iService.Data.Common
             List<string> sqlList = new List<string>();
             DataColumn[] primaryKeys = source.PrimaryKey;
             if (primaryKeys == null || primaryKeys.Length == 0)
-            {
-                sqlList.Add(string.Format("DELETE FROM {0}", source.TableName));
                 return sqlList;
-            }
 
             int index = 0;
             string whereExp = "";
@@ -217,16 +215,17 @@ namespace QualeLor.iService.Data.Common
                 switch (dc.DataType.Name.ToUpper())
                 {
                     case "STRING":
+                    default:
                         whereExp += string.Format("{0}='{1}{2}{3}' and ", dc.ColumnName, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         whereExp += string.Format("{0}={1}{2}{3} and ", dc.ColumnName, "{", index, "}");
                         break;
-                    default:
+                    case "DATETIME":
+                        whereExp += string.Format("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss') and ", dc.ColumnName, "{", index, "}");
                         break;
                 }
 

@@ -3,6 +3,7 @@ namespace QualeLor.iService.Data.Common
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.Linq;
     using System.Text;
 
@@ -46,13 +47,13 @@ namespace QualeLor.iService.Data.Common
         }
 
         /// <summary>
-        /// 转义字符串值中的单引号
+        /// 转义字符串值中的单引号，日期写作yyyy-MM-dd HH:mm:ss，数值不随区域设置
         /// </summary>
         /// <param name="values">参数值</param>
         /// <returns>返回转义后的参数值</returns>
         private static object[] EscapeValues(object[] values)
         {
-            return values.Select(v => v is string ? (object)((string)v).Replace("'", "''") : v).ToArray();
+            return values.Select(v => v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)Convert.ToString(v, CultureInfo.InvariantCulture).Replace("'", "''")).ToArray();
         }
 
         #region 构造Sql语句
@@ -70,7 +71,7 @@ namespace QualeLor.iService.Data.Common
             List<string> sqlList = new List<string>();
             foreach (DataRow row in source.Rows)
             {
-                sqlList.Add(string.Format(sql, EscapeValues(row.ItemArray)));
+                sqlList.Add(sql.FormatRow(row.ItemArray, EscapeValues));
             }
 
             return sqlList;
@@ -91,7 +92,7 @@ namespace QualeLor.iService.Data.Common
                 sb.AppendFormat("{0},", col.ColumnName);
                 if (col.DataType.Name.ToUpper() == "DATETIME")
                 {
-                    sbItem.AppendFormat("TO_DATE('{0}{1}{2}', 'yyyy-mm-dd hh24:mi:ss'),", "{", index, "}");
+                    sbItem.AppendFormat("CONVERT(DATETIME, '{0}{1}{2}', 120),", "{", index, "}");
                 }
                 else
                 {
@@ -134,12 +135,11 @@ namespace QualeLor.iService.Data.Common
                     case "INT64":
                     case "DECIMAL":
                     case "DOUBLE":
+                    default:
                         sb.AppendFormat("{0}='{1}{2}{3}',", col.ColumnName, "{", index, "}");
                         break;
                     case "DATETIME":
-                        sb.AppendFormat("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss'),", col.ColumnName, "{", index, "}");
-                        break;
-                    default:
+                        sb.AppendFormat("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120),", col.ColumnName, "{", index, "}");
                         break;
                 }
 
@@ -153,16 +153,17 @@ namespace QualeLor.iService.Data.Common
                 switch (dc.DataType.Name.ToUpper())
                 {
                     case "STRING":
+                    default:
                         whereExp += string.Format("{0}='{1}{2}{3}' and ", dc.ColumnName, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         whereExp += string.Format("{0}={1}{2}{3} and ", dc.ColumnName, "{", index, "}");
                         break;
-                    default:
+                    case "DATETIME":
+                        whereExp += string.Format("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120) and ", dc.ColumnName, "{", index, "}");
                         break;
                 }
 
@@ -186,7 +187,7 @@ namespace QualeLor.iService.Data.Common
                     updateList.Add(row[dc.ColumnName]);
                 }
 
-                batchsql.Append(string.Format(sql, EscapeValues(updateList.ToArray())) + "; ");
+                batchsql.Append(sql.FormatRow(updateList.ToArray(), EscapeValues) + "; ");
             }
 
             batchsql.Append(" END;");
@@ -204,10 +205,7 @@ namespace QualeLor.iService.Data.Common
             List<string> sqlList = new List<string>();
             DataColumn[] primaryKeys = source.PrimaryKey;
             if (primaryKeys == null || primaryKeys.Length == 0)
-            {
-                sqlList.Add(string.Format("DELETE FROM {0}", source.TableName));
                 return sqlList;
-            }
 
             int index = 0;
             string whereExp = "";
@@ -216,16 +214,17 @@ namespace QualeLor.iService.Data.Common
                 switch (dc.DataType.Name.ToUpper())
                 {
                     case "STRING":
+                    default:
                         whereExp += string.Format("{0}='{1}{2}{3}' and ", dc.ColumnName, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         whereExp += string.Format("{0}={1}{2}{3} and ", dc.ColumnName, "{", index, "}");
                         break;
-                    default:
+                    case "DATETIME":
+                        whereExp += string.Format("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120) and ", dc.ColumnName, "{", index, "}");
                         break;
                 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Reflection;
@@ -69,14 +70,14 @@ namespace QualeLor.iService.Data.Common
         #region Content
 
         /// <summary>
-        /// 转义字符串值中的单引号
+        /// 转义字符串值中的单引号，日期写作yyyy-MM-dd HH:mm:ss，数值不随区域设置
         /// </summary>
         /// <param name="value">值</param>
         /// <returns></returns>
         private static object EscapeValue(object value)
         {
-            string text = value as string;
-            return text == null ? value : text.Replace("'", "''");
+            string text = value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
+            return text.Replace("'", "''");
         }
 
         /// <summary>
@@ -156,6 +157,7 @@ namespace QualeLor.iService.Data.Common
                     case "INT64":
                     case "DECIMAL":
                     case "DOUBLE":
+                    default:
                         columnBuilder.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", i, "}");                        
                         break;
                     case "DATETIME":
@@ -171,14 +173,17 @@ namespace QualeLor.iService.Data.Common
                 switch (p.PropertyType.Name.ToUpper())
                 {
                     case "STRING":
+                    default:
                         conditions += string.Format("{0}='{1}{2}{3}' and ", p.Name, "{", i, "}");                        
                         break;
                     case "INT32":
                     case "INT64":                   
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         conditions += string.Format("{0}={1}{2}{3} and ", p.Name, "{", i, "}");
+                        break;
+                    case "DATETIME":
+                        conditions += string.Format("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss') and ", p.Name, "{", i, "}");
                         break;
                 }
                 i++;            
@@ -230,14 +235,17 @@ namespace QualeLor.iService.Data.Common
                 switch (p.PropertyType.Name.ToUpper())
                 {
                     case "STRING":
+                    default:
                         conditions += string.Format("{0}='{1}{2}{3}' and ", p.Name, "{", i, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         conditions += string.Format("{0}={1}{2}{3} and ", p.Name, "{", i, "}");
+                        break;
+                    case "DATETIME":
+                        conditions += string.Format("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss') and ", p.Name, "{", i, "}");
                         break;                    
                 }
                 i++;

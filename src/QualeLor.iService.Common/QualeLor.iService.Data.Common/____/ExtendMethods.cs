@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -33,6 +34,25 @@ namespace QualeLor.iService.Data.Common
                 list.Add(p.GetValue(item, null));
             }
             return list.ToArray();
+        }
+        /// <summary>
+        /// 用一行的值填充sql语句，空值写作NULL
+        /// </summary>
+        /// <param name="sql">sql语句，参数用数组方式："{0}{1}"</param>
+        /// <param name="values">参数值</param>
+        /// <param name="escape">参数值的转义方法</param>
+        /// <returns>返回填充后的sql语句</returns>
+        internal static string FormatRow(this string sql, object[] values, Func<object[], object[]> escape)
+        {
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (values[i] is DBNull)
+                {
+                    sql = sql.Replace("'{" + i + "}'", "{" + i + "}");
+                    values[i] = "NULL";
+                }
+            }
+            return string.Format(sql, escape(values));
         }
     }
 }

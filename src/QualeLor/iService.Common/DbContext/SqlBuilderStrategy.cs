@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Reflection;
@@ -37,7 +38,7 @@ namespace QualeLor.iService.Data.Common {
 
         private static object[] EscapeValues(object[] values) {
             if (values == null) return values;
-            return values.Select(v => v == null ? v : (object)(Convert.ToString(v) ?? string.Empty).Replace("'", "''")).ToArray();
+            return values.Select(v => v == null ? v : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)(Convert.ToString(v, CultureInfo.InvariantCulture) ?? string.Empty).Replace("'", "''")).ToArray();
         }
 
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
@@ -85,6 +86,7 @@ namespace QualeLor.iService.Data.Common {
                     case "INT64":
                     case "DECIMAL":
                     case "DOUBLE":
+                    default:
                         colums.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", index, "}");
                         break;
                     case "DATETIME":
@@ -97,14 +99,17 @@ namespace QualeLor.iService.Data.Common {
             foreach (var k in keywords) {
                 switch (k.PropertyType.Name.ToUpper()) {
                     case "STRING":
+                    default:
                         wheres += string.Format("{0}='{1}{2}{3}' and ", k.Name, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         wheres += string.Format("{0}={1}{2}{3} and ", k.Name, "{", index, "}");
+                        break;
+                    case "DATETIME":
+                        wheres += string.Format("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss') and ", k.Name, "{", index, "}");
                         break;
                 }
                 index++;
@@ -133,14 +138,17 @@ namespace QualeLor.iService.Data.Common {
             foreach (var k in keywords) {
                 switch (k.PropertyType.Name.ToUpper()) {
                     case "STRING":
+                    default:
                         wheres += string.Format("{0}='{1}{2}{3}' and ", k.Name, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         wheres += string.Format("{0}={1}{2}{3} and ", k.Name, "{", index, "}");
+                        break;
+                    case "DATETIME":
+                        wheres += string.Format("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss') and ", k.Name, "{", index, "}");
                         break;
                 }
                 index++;
@@ -190,7 +198,7 @@ namespace QualeLor.iService.Data.Common {
 
         private static object[] EscapeValues(object[] values) {
             if (values == null) return values;
-            return values.Select(v => v == null ? v : (object)(Convert.ToString(v) ?? string.Empty).Replace("'", "''")).ToArray();
+            return values.Select(v => v == null ? v : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)(Convert.ToString(v, CultureInfo.InvariantCulture) ?? string.Empty).Replace("'", "''")).ToArray();
         }
 
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
@@ -211,7 +219,7 @@ namespace QualeLor.iService.Data.Common {
             foreach (PropertyInfo p in properties) {
                 primaryKeys.AppendFormat("{0},", p.Name);
                 if (p.PropertyType.Name.ToUpper() == "DATETIME") {
-                    values.AppendFormat("TO_DATE('{0}{1}{2}', 'yyyy-mm-dd hh24:mi:ss'),", "{", index, "}");
+                    values.AppendFormat("CONVERT(DATETIME, '{0}{1}{2}', 120),", "{", index, "}");
                 } else {
                     values.AppendFormat("'{0}{1}{2}',", "{", index, "}");
                 }
@@ -237,10 +245,11 @@ namespace QualeLor.iService.Data.Common {
                     case "INT64":
                     case "DECIMAL":
                     case "DOUBLE":
+                    default:
                         colums.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", index, "}");
                         break;
                     case "DATETIME":
-                        colums.AppendFormat("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss'),", p.Name, "{", index, "}");
+                        colums.AppendFormat("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120),", p.Name, "{", index, "}");
                         break;
                 }
                 index++;
@@ -249,14 +258,17 @@ namespace QualeLor.iService.Data.Common {
             foreach (var k in keywords) {
                 switch (k.PropertyType.Name.ToUpper()) {
                     case "STRING":
+                    default:
                         wheres += string.Format("{0}='{1}{2}{3}' and ", k.Name, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         wheres += string.Format("{0}={1}{2}{3} and ", k.Name, "{", index, "}");
+                        break;
+                    case "DATETIME":
+                        wheres += string.Format("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120) and ", k.Name, "{", index, "}");
                         break;
                 }
                 index++;
@@ -286,14 +298,17 @@ namespace QualeLor.iService.Data.Common {
             foreach (var k in keywords) {
                 switch (k.PropertyType.Name.ToUpper()) {
                     case "STRING":
+                    default:
                         wheres += string.Format("{0}='{1}{2}{3}' and ", k.Name, "{", index, "}");
                         break;
                     case "INT32":
                     case "INT64":
-                    case "DATETIME":
                     case "DECIMAL":
                     case "DOUBLE":
                         wheres += string.Format("{0}={1}{2}{3} and ", k.Name, "{", index, "}");
+                        break;
+                    case "DATETIME":
+                        wheres += string.Format("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120) and ", k.Name, "{", index, "}");
                         break;
                 }
                 index++;
