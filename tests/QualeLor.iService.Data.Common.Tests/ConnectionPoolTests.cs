@@ -1,4 +1,7 @@
+using System;
 using System.Data.Odbc;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace QualeLor.iService.Data.Common.Tests
@@ -44,6 +47,26 @@ namespace QualeLor.iService.Data.Common.Tests
             {
                 TestDb.Run("DROP TABLE pool_person", "DROP FUNCTION pool_add");
             }
+        }
+
+        [Fact]
+        public void FailedTransactionThrowsAndStaysOutOfThePool()
+        {
+            int count = ConnectionPool.Pool.Count();
+            Assert.ThrowsAny<Exception>(() => ConnectionPool.Pool.CreateTransaction("Missing"));
+            Assert.ThrowsAny<Exception>(() => ConnectionPool.Pool.CreateTransaction("Unknown"));
+            Assert.Equal(count, ConnectionPool.Pool.Count());
+        }
+
+        [Fact]
+        public void PoolTakesAddsAndRemovesFromManyThreads()
+        {
+            Parallel.For(0, 100000, i =>
+            {
+                ConnectionPool.Pool.Add("thread" + i, null);
+                ConnectionPool.Pool.Remove("thread" + i);
+            });
+            Assert.DoesNotContain(ConnectionPool.Pool, p => p.Key.StartsWith("thread"));
         }
     }
 }

@@ -13,6 +13,7 @@ namespace QualeLor.iService.Data.Common.Tests
 
             var odbc = new OdbcConnectionStringBuilder(ConnectionFactory.CreateConnection(TestDb.Name).ConnectionString);
             Assert.Equal("qualelor", odbc["Pwd"]);
+            Assert.True(DbHelper.Connect("Odbc", new DbResult()));
 
             ConnectionSetting sqlServer = ConnectionStrings.Get("SqlServer");
             Assert.Equal("System.Data.SqlClient", sqlServer.ProviderName);

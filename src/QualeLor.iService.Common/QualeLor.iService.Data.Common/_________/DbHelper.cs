@@ -315,7 +315,7 @@ namespace QualeLor.iService.Data.Common
                         }
                         catch (DbException ex)
                         {
-                            if (ex is System.Data.OracleClient.OracleException && ex.ErrorCode == -2146232008)
+                            if (ex is System.Data.OracleClient.OracleException && ((System.Data.OracleClient.OracleException)ex).Code == 1003)
                             {
                                 //分页查询的返回结果集为Null记录，故屏蔽这个错误！
                                 //ORA-01003: no statement parsed

@@ -61,6 +61,7 @@ namespace QualeLor.iService.Data.Common
             catch (Exception ex)
             {
                 LoggerManager.Error("[QualeLor.Lib.Data.Common]DatabaseConnection.CreateConnection 调用时发生错误,错误内容：" + ex.ToString());
+                throw;
             }
             return dbConnection;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace QualeLor.iService.Data.Common
@@ -29,7 +30,7 @@ namespace QualeLor.iService.Data.Common
         /// <summary>
         /// 连接池对象的键
         /// </summary>
-        private Dictionary<string, DatabaseConnection> List = new Dictionary<string, DatabaseConnection>();
+        private IDictionary<string, DatabaseConnection> List = new ConcurrentDictionary<string, DatabaseConnection>();
 
         /// <summary>
         /// 得到或设置连接池的键

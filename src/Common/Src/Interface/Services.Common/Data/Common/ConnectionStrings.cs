@@ -57,6 +57,7 @@ namespace QualeLor.iService.Data.Common
                     result = sqlserver.ConnectionString;
                     break;
                 case "System.Data.ODBC":
+                case "System.Data.Odbc":
                     var odbc = new OdbcConnectionStringBuilder();
                     odbc.ConnectionString = setting.ConnectionString;
                     odbc["Pwd"] = iService.Utils.CryptographyProvider.DESDecrypt(odbc["Pwd"].ToString(), CryptographyProvider.Key);
