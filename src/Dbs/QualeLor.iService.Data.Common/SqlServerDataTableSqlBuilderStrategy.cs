@@ -3,7 +3,6 @@ namespace QualeLor.iService.Data.Common
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Globalization;
     using System.Linq;
     using System.Text;
 
@@ -53,7 +52,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns>返回转义后的参数值</returns>
         private static object[] EscapeValues(object[] values)
         {
-            return values.Select(v => v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)Convert.ToString(v, CultureInfo.InvariantCulture).Replace("'", "''")).ToArray();
+            return values.Select(v => (object)v.ToSqlText()).ToArray();
         }
 
         #region 构造Sql语句

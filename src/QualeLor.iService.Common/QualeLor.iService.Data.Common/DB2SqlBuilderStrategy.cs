@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Reflection;
@@ -76,8 +75,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         private static object EscapeValue(object value)
         {
-            string text = value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
-            return text.Replace("'", "''");
+            return value.ToSqlText();
         }
 
         /// <summary>

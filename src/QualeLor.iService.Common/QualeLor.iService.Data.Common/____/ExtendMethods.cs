@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -34,6 +35,16 @@ namespace QualeLor.iService.Data.Common
                 list.Add(p.GetValue(item, null));
             }
             return list.ToArray();
+        }
+        /// <summary>
+        /// 值在sql语句中的文本：转义单引号，日期写作yyyy-MM-dd HH:mm:ss，数值不随区域设置
+        /// </summary>
+        /// <param name="value">值</param>
+        /// <returns>返回转义后的文本</returns>
+        internal static string ToSqlText(this object value)
+        {
+            string text = value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
+            return (text ?? string.Empty).Replace("'", "''");
         }
         /// <summary>
         /// 用一行的值填充sql语句，空值写作NULL

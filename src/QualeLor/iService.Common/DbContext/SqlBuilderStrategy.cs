@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Reflection;
@@ -38,7 +37,7 @@ namespace QualeLor.iService.Data.Common {
 
         private static object[] EscapeValues(object[] values) {
             if (values == null) return values;
-            return values.Select(v => v == null ? v : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)(Convert.ToString(v, CultureInfo.InvariantCulture) ?? string.Empty).Replace("'", "''")).ToArray();
+            return values.Select(v => v == null ? v : v.ToSqlText()).ToArray();
         }
 
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
@@ -198,7 +197,7 @@ namespace QualeLor.iService.Data.Common {
 
         private static object[] EscapeValues(object[] values) {
             if (values == null) return values;
-            return values.Select(v => v == null ? v : v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : (object)(Convert.ToString(v, CultureInfo.InvariantCulture) ?? string.Empty).Replace("'", "''")).ToArray();
+            return values.Select(v => v == null ? v : v.ToSqlText()).ToArray();
         }
 
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
