@@ -7,7 +7,7 @@ using System.Reflection;
 namespace QualeLor.iService.Data.Common
 {
     /// <summary>
-    /// 【Oracle类型的数据库】用于生成的Sql语句
+    /// 【DB2类型的数据库】用于生成的Sql语句
     /// </summary>
     /// <typeparam name="T">声明类型</typeparam>
     public class DB2SqlBuilderStrategy<T> : ISqlBuilderStrategy<T[]> where T : class,new()
@@ -32,7 +32,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         public List<string> BuildSql(T[] source, DbDirections direction)
         {
-            //一：反射/处理获取Entity基本信息
+            //反射/处理获取Entity基本信息
             //反射/处理获取表名
             TableAttribute[] _ents = typeof(T).GetCustomAttributes(typeof(TableAttribute), true) as TableAttribute[] ?? new TableAttribute[] { };
             //反射/处理获取主键

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace QualeLor.iService.Data.Common
 {
     /// <summary>
-    /// If_中执行SQL和SP带参数的上下文，用于处理执行SQL和SP时，的参数相关信息
+    /// 执行SQL和SP带参数的上下文，用于处理执行SQL和SP时的参数相关信息
     /// </summary>
     public class DbContext : IEnumerable<KeyValuePair<string, object>>
     {

@@ -208,11 +208,11 @@ namespace QualeLor.iService.Data.Common
         }        
         #endregion
 
-        #region 基本查询数据的方法(flll)(查询得到的结果集DataTable不能绑定)
+        #region 基本查询数据的方法(Fill)(查询得到的结果集DataTable不能绑定)
         //
         //
-        //注意：flll适配器方法获取到数据，但数据一定在集合DataTable中，不能绑定，
-        //如果需要和图表控件绑定或数据绑定，需要用到flll方法介质dataSet.Tables[0];
+        //注意：Fill适配器方法获取到数据，但数据一定在集合DataTable中，不能绑定，
+        //如果需要和图表控件绑定或数据绑定，需要用到Fill方法介质dataSet.Tables[0];
         //如果用SqlDataReader()进行数据查询是不需要DataTable dt = ds.Tables[0];
         //但是每次需要接收集合来判断是否为null值，最后指针也不会回到第一条数据中。
         //
@@ -273,7 +273,7 @@ namespace QualeLor.iService.Data.Common
         }
 
         #endregion
-        #region 游标查询数据的方法(flll)
+        #region 游标查询数据的方法(Fill)
         /// <summary>
         /// 执行数据库游标存储过程，只返回一个游标结果集
         /// </summary>
