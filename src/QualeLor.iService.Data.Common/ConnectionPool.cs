@@ -30,15 +30,15 @@ namespace QualeLor.iService.Data.Common
         /// <summary>
         /// 连接池对象的键
         /// </summary>
-        private IDictionary<string, DatabaseConnection> List = new ConcurrentDictionary<string, DatabaseConnection>();
+        private IDictionary<string, DatabaseConnection> Connections = new ConcurrentDictionary<string, DatabaseConnection>();
 
         /// <summary>
         /// 得到或设置连接池的键
         /// </summary>
         public DatabaseConnection this[string key]
         {
-            get { return List[key]; }
-            set { List[key] = value; }
+            get { return Connections[key]; }
+            set { Connections[key] = value; }
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns>存在指定键，返回true，否则返回false</returns>
         public bool ContainsKey(string key)
         {
-            return List.ContainsKey(key);
+            return Connections.ContainsKey(key);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace QualeLor.iService.Data.Common
         /// </summary>
         public void Add(string key, DatabaseConnection value)
         {
-            List.Add(key, value);
+            Connections.Add(key, value);
         }
 
         /// <summary>
@@ -64,15 +64,15 @@ namespace QualeLor.iService.Data.Common
         /// </summary>
         public void Remove(string key)
         {
-            if (List.ContainsKey(key))
+            if (Connections.ContainsKey(key))
             {
-                List.Remove(key);
+                Connections.Remove(key);
             }
         }
 
         public IEnumerator<KeyValuePair<string, DatabaseConnection>> GetEnumerator()
         {
-            foreach (var item in List)
+            foreach (var item in Connections)
             {
                 yield return item;
             }

@@ -11,12 +11,12 @@ namespace QualeLor.iService.Data.Common
 {
     public class ConnectionStrings
     {
-        private static bool foreceCrypt = false;
+        private static bool forceCrypt = false;
         private static List<ConnectionSetting> InnerList = new List<ConnectionSetting>();
 
         static ConnectionStrings()
         {
-            foreceCrypt = (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["CryptConnectionString"])) &&
+            forceCrypt = (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["CryptConnectionString"])) &&
                           bool.Parse(ConfigurationManager.AppSettings["CryptConnectionString"]);
             foreach (ConnectionStringSettings setting in ConfigurationManager.ConnectionStrings)
             {
@@ -24,14 +24,14 @@ namespace QualeLor.iService.Data.Common
                 {
                     Name = setting.Name,
                     ProviderName = setting.ProviderName,
-                    ConnectionString = (!foreceCrypt) ? setting.ConnectionString : DESDecrypt(setting)
+                    ConnectionString = (!forceCrypt) ? setting.ConnectionString : DESDecrypt(setting)
                 });
             }
         }
 
         public static bool ForeceCrypt
         {
-            get { return foreceCrypt; }
+            get { return forceCrypt; }
         }
 
         public static ConnectionSetting Get(string name)

@@ -127,7 +127,7 @@ namespace QualeLor.iService.Data.Common
             StringBuilder sb = new StringBuilder();
             int index = 0;
 
-            List<string> fileds = new List<string>();
+            List<string> fields = new List<string>();
             foreach (DataColumn col in source.Columns)
             {
                 if (primaryKeys.Any(dr => dr.ColumnName == col.ColumnName))
@@ -148,7 +148,7 @@ namespace QualeLor.iService.Data.Common
                         break;
                 }
 
-                fileds.Add(col.ColumnName);
+                fields.Add(col.ColumnName);
                 ++index;
             }
 
@@ -181,7 +181,7 @@ namespace QualeLor.iService.Data.Common
             foreach (DataRow row in source.Rows)
             {
                 updateList.Clear();
-                foreach (string f in fileds)
+                foreach (string f in fields)
                 {
                     updateList.Add(row[f] ?? string.Empty);
                 }

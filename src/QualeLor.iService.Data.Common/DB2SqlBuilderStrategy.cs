@@ -34,9 +34,9 @@ namespace QualeLor.iService.Data.Common
         {
             //反射/处理获取Entity基本信息
             //反射/处理获取表名
-            TableAttribute[] _ents = typeof(T).GetCustomAttributes(typeof(TableAttribute), true) as TableAttribute[] ?? new TableAttribute[] { };
+            TableAttribute[] tables = typeof(T).GetCustomAttributes(typeof(TableAttribute), true) as TableAttribute[] ?? new TableAttribute[] { };
             //反射/处理获取主键
-            var _keys = typeof(T).GetProperties()
+            var keywords = typeof(T).GetProperties()
                                   .Cast<PropertyInfo>()
                                   .SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>().Cast<KeywordAttribute>()
                                   , (pi, attr) => pi)
@@ -49,19 +49,19 @@ namespace QualeLor.iService.Data.Common
                            .Where(c => !c.attr.Enabled)
                            .Select(c => c.pi).ToArray();
             //Entity不允许没有Table映射,也不允许没有主键,且Entity集合不能等于null
-            if (source != null && source.Length > 0 && _ents.Length > 0 && _keys.Count() > 0)
+            if (source != null && source.Length > 0 && tables.Length > 0 && keywords.Count() > 0)
             {
-                var _entName = _ents[0].Name;
+                var tableName = tables[0].Name;
                 //反射/处理获取所有属性
-                var _cols = typeof(T).GetProperties().Where(p => { return !columns.Any(c => c.Name == p.Name); }).ToArray();
+                var properties = typeof(T).GetProperties().Where(p => { return !columns.Any(c => c.Name == p.Name); }).ToArray();
                 switch (direction)
                 {
                     case DbDirections.Insert:
-                        return BuildInsertSql(source, _entName, _keys, _cols);
+                        return BuildInsertSql(source, tableName, keywords, properties);
                     case DbDirections.Update:
-                        return BuildUpdateSql(source, _entName, _keys, _cols);
+                        return BuildUpdateSql(source, tableName, keywords, properties);
                     case DbDirections.Delete:
-                        return BuildDeleteSql(source, _entName, _keys, _cols);
+                        return BuildDeleteSql(source, tableName, keywords, properties);
                 }
             }
             return new List<string>();

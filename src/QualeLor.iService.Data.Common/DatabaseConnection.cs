@@ -135,16 +135,16 @@ namespace QualeLor.iService.Data.Common
             try
             {
                 Open();
-                DbCommand commad;
+                DbCommand command;
 
                 if (DbTrans == null)
                     DbTrans = connection.BeginTransaction();
 
-                commad = connection.CreateCommand();
-                commad.Transaction = DbTrans;
-                commad.CommandType = CommandType.Text;
-                commad.CommandText = sql;
-                resultCount = commad.ExecuteNonQuery();
+                command = connection.CreateCommand();
+                command.Transaction = DbTrans;
+                command.CommandType = CommandType.Text;
+                command.CommandText = sql;
+                resultCount = command.ExecuteNonQuery();
             }
             catch (DbException ex)
             {
@@ -173,7 +173,7 @@ namespace QualeLor.iService.Data.Common
             try
             {
                 Open();
-                DbCommand commad;
+                DbCommand command;
 
                 if (DbTrans == null)
                     DbTrans = connection.BeginTransaction();
@@ -181,12 +181,12 @@ namespace QualeLor.iService.Data.Common
                 foreach (string s in sqls)
                 {
                     sql = s;
-                    commad = connection.CreateCommand();
-                    commad.Transaction = DbTrans;
-                    commad.CommandType = CommandType.Text;
-                    commad.CommandText = s;
+                    command = connection.CreateCommand();
+                    command.Transaction = DbTrans;
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = s;
                     LoggerManager.Info(string.Format("[QualeLor.Lib.Data.Common]SQL: {0} Executing...", s));
-                    resultCount += commad.ExecuteNonQuery();
+                    resultCount += command.ExecuteNonQuery();
                 }
             }
             catch (DbException ex)

@@ -69,7 +69,7 @@ namespace QualeLor.iService.Data.Common
         /// <returns>object结果</returns>
         public static object ExecuteScalar(string name, string sql, DbResult result)
         {
-            object list = null;
+            object value = null;
             using (DbConnection conn = ConnectionFactory.CreateConnection(name))
             {
                 conn.Open();
@@ -79,7 +79,7 @@ namespace QualeLor.iService.Data.Common
                     {
                         comm.CommandType = CommandType.Text;
                         comm.CommandText = sql;
-                        list = comm.ExecuteScalar();
+                        value = comm.ExecuteScalar();
                     }
                     catch (DbException ex)
                     {
@@ -99,7 +99,7 @@ namespace QualeLor.iService.Data.Common
                     }
                 }
             }
-            return list;
+            return value;
         }
         #endregion
 

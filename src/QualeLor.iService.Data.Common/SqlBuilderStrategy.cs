@@ -41,23 +41,23 @@ namespace QualeLor.iService.Data.Common {
         }
 
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
-            string str = this.BuildColumnInsertSql(tableName, keywords, properties);
-            if (string.IsNullOrEmpty(str))
+            string insertSql = this.BuildColumnInsertSql(tableName, keywords, properties);
+            if (string.IsNullOrEmpty(insertSql))
                 return new List<string>();
             StringBuilder stringBuilder = new StringBuilder("BEGIN ");
             foreach (T obj in source)
-                stringBuilder.Append(string.Format(str, EscapeValues(obj.ItemArray(properties))) + "; ");
+                stringBuilder.Append(string.Format(insertSql, EscapeValues(obj.ItemArray(properties))) + "; ");
             stringBuilder.Append(" END;");
             return new List<string>() { stringBuilder.ToString() };
         }
 
 
         private string BuildColumnInsertSql(string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
-            StringBuilder primaryKeys = new StringBuilder();
+            StringBuilder columns = new StringBuilder();
             StringBuilder values = new StringBuilder();
             int index = 0;
             foreach (PropertyInfo p in properties) {
-                primaryKeys.AppendFormat("{0},", p.Name);
+                columns.AppendFormat("{0},", p.Name);
                 if (p.PropertyType.Name.ToUpper() == "DATETIME") {
                     values.AppendFormat("TO_DATE('{0}{1}{2}', 'yyyy-mm-dd hh24:mi:ss'),", "{", index, "}");
                 } else {
@@ -65,14 +65,14 @@ namespace QualeLor.iService.Data.Common {
                 }
                 index++;
             }
-            string ifs = primaryKeys.ToString().TrimEnd(',').Insert(0, "(");
-            ifs = ifs.Insert(ifs.Length, ")");
-            string fs = values.ToString().TrimEnd(',').Insert(0, "(");
-            fs = fs.Insert(fs.Length, ")");
-            return string.Format("INSERT INTO {0}{1} VALUES{2}", tableName, ifs, fs);
+            string columnSql = columns.ToString().TrimEnd(',').Insert(0, "(");
+            columnSql = columnSql.Insert(columnSql.Length, ")");
+            string valueSql = values.ToString().TrimEnd(',').Insert(0, "(");
+            valueSql = valueSql.Insert(valueSql.Length, ")");
+            return string.Format("INSERT INTO {0}{1} VALUES{2}", tableName, columnSql, valueSql);
         }
         protected virtual List<string> BuildUpdateSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
-            var colums = new StringBuilder();
+            var columns = new StringBuilder();
             int index = 0;
             var updateProperties = new List<PropertyInfo>();
             properties.ToList().ForEach(p => {
@@ -86,10 +86,10 @@ namespace QualeLor.iService.Data.Common {
                     case "DECIMAL":
                     case "DOUBLE":
                     default:
-                        colums.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", index, "}");
+                        columns.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", index, "}");
                         break;
                     case "DATETIME":
-                        colums.AppendFormat("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss'),", p.Name, "{", index, "}");
+                        columns.AppendFormat("{0}=TO_DATE('{1}{2}{3}', 'yyyy-mm-dd hh24:mi:ss'),", p.Name, "{", index, "}");
                         break;
                 }
                 index++;
@@ -115,7 +115,7 @@ namespace QualeLor.iService.Data.Common {
             }
 
             wheres = wheres.Substring(0, wheres.Length - 5);
-            var updateSql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, colums.ToString().TrimEnd(','), wheres);
+            var updateSql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, columns.ToString().TrimEnd(','), wheres);
             StringBuilder stringBuilder = new StringBuilder("BEGIN ");
             var parameters = new List<object>();
             foreach (var o in source) {
@@ -212,11 +212,11 @@ namespace QualeLor.iService.Data.Common {
         }
 
         private string BuildColumnInsertSql(string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
-            StringBuilder primaryKeys = new StringBuilder();
+            StringBuilder columns = new StringBuilder();
             StringBuilder values = new StringBuilder();
             int index = 0;
             foreach (PropertyInfo p in properties) {
-                primaryKeys.AppendFormat("{0},", p.Name);
+                columns.AppendFormat("{0},", p.Name);
                 if (p.PropertyType.Name.ToUpper() == "DATETIME") {
                     values.AppendFormat("CONVERT(DATETIME, '{0}{1}{2}', 120),", "{", index, "}");
                 } else {
@@ -224,14 +224,14 @@ namespace QualeLor.iService.Data.Common {
                 }
                 index++;
             }
-            string ifs = primaryKeys.ToString().TrimEnd(',').Insert(0, "(");
-            ifs = ifs.Insert(ifs.Length, ")");
-            string fs = values.ToString().TrimEnd(',').Insert(0, "(");
-            fs = fs.Insert(fs.Length, ")");
-            return string.Format("INSERT INTO {0}{1} VALUES{2}", tableName, ifs, fs);
+            string columnSql = columns.ToString().TrimEnd(',').Insert(0, "(");
+            columnSql = columnSql.Insert(columnSql.Length, ")");
+            string valueSql = values.ToString().TrimEnd(',').Insert(0, "(");
+            valueSql = valueSql.Insert(valueSql.Length, ")");
+            return string.Format("INSERT INTO {0}{1} VALUES{2}", tableName, columnSql, valueSql);
         }
         protected virtual List<string> BuildUpdateSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
-            var colums = new StringBuilder();
+            var columns = new StringBuilder();
             int index = 0;
             var updateProperties = new List<PropertyInfo>();
             properties.ToList().ForEach(p => {
@@ -245,10 +245,10 @@ namespace QualeLor.iService.Data.Common {
                     case "DECIMAL":
                     case "DOUBLE":
                     default:
-                        colums.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", index, "}");
+                        columns.AppendFormat("{0}='{1}{2}{3}',", p.Name, "{", index, "}");
                         break;
                     case "DATETIME":
-                        colums.AppendFormat("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120),", p.Name, "{", index, "}");
+                        columns.AppendFormat("{0}=CONVERT(DATETIME, '{1}{2}{3}', 120),", p.Name, "{", index, "}");
                         break;
                 }
                 index++;
@@ -274,7 +274,7 @@ namespace QualeLor.iService.Data.Common {
             }
 
             wheres = wheres.Substring(0, wheres.Length - 5);
-            var updateSql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, colums.ToString().TrimEnd(','), wheres);
+            var updateSql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, columns.ToString().TrimEnd(','), wheres);
 
             var parameters = new List<object>();
             var result = new List<string>();
