@@ -47,26 +47,26 @@ namespace QualeLor.iService.Data.Common
                 case "System.Data.OracleClient":
                     var oracle = new OracleConnectionStringBuilder();
                     oracle.ConnectionString = setting.ConnectionString;
-                    oracle.Password = iService.Utils.CryptographyProvider.DESDecrypt(oracle.Password, CryptographyProvider.Key);
+                    oracle.Password = CryptographyProvider.DESDecrypt(oracle.Password, CryptographyProvider.Key);
                     result = oracle.ConnectionString;
                     break;
                 case "System.Data.SqlClient":
                     var sqlserver = new SqlConnectionStringBuilder();
                     sqlserver.ConnectionString = setting.ConnectionString;
-                    sqlserver.Password = iService.Utils.CryptographyProvider.DESDecrypt(sqlserver.Password, CryptographyProvider.Key);
+                    sqlserver.Password = CryptographyProvider.DESDecrypt(sqlserver.Password, CryptographyProvider.Key);
                     result = sqlserver.ConnectionString;
                     break;
                 case "System.Data.ODBC":
                 case "System.Data.Odbc":
                     var odbc = new OdbcConnectionStringBuilder();
                     odbc.ConnectionString = setting.ConnectionString;
-                    odbc["Pwd"] = iService.Utils.CryptographyProvider.DESDecrypt(odbc["Pwd"].ToString(), CryptographyProvider.Key);
+                    odbc["Pwd"] = CryptographyProvider.DESDecrypt(odbc["Pwd"].ToString(), CryptographyProvider.Key);
                     result = odbc.ConnectionString;
                     break;
                 case "System.Data.OleDb":
                     var oledb = new OleDbConnectionStringBuilder();
                     oledb.ConnectionString = setting.ConnectionString;
-                    oledb["Jet OLEDB:Database Password"] = iService.Utils.CryptographyProvider.DESDecrypt(oledb["Jet OLEDB:Database Password"].ToString(), CryptographyProvider.Key);
+                    oledb["Jet OLEDB:Database Password"] = CryptographyProvider.DESDecrypt(oledb["Jet OLEDB:Database Password"].ToString(), CryptographyProvider.Key);
                     result = oledb.ConnectionString;
                     break;
             }

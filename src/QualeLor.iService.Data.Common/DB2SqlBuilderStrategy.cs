@@ -37,14 +37,12 @@ namespace QualeLor.iService.Data.Common
             TableAttribute[] tables = typeof(T).GetCustomAttributes(typeof(TableAttribute), true) as TableAttribute[] ?? new TableAttribute[] { };
             //反射/处理获取主键
             var keywords = typeof(T).GetProperties()
-                                  .Cast<PropertyInfo>()
-                                  .SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>().Cast<KeywordAttribute>()
+                                  .SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>()
                                   , (pi, attr) => pi)
                                   .ToArray();
             //反射/处理获取禁用的列
             var columns = typeof(T).GetProperties()
-                           .Cast<PropertyInfo>()
-                           .SelectMany(pi => pi.GetCustomAttributes(true).OfType<ColumnAttribute>().Cast<ColumnAttribute>()
+                           .SelectMany(pi => pi.GetCustomAttributes(true).OfType<ColumnAttribute>()
                            , (pi, attr) => new { pi = pi, attr = attr })
                            .Where(c => !c.attr.Enabled)
                            .Select(c => c.pi).ToArray();
@@ -133,21 +131,14 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         protected virtual List<string> BuildUpdateSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties)
         {
-            StringBuilder columnBuilder;
-            int i;
-            PropertyInfo p;            
-            string conditions;
-            string updateSql;
-            List<string> sqls;            
-            columnBuilder = new StringBuilder();
-            i = 0;
+            StringBuilder columnBuilder = new StringBuilder();
+            int i = 0;
             var updateProperties = new List<PropertyInfo>();
             properties.ToList().ForEach(prop => {
                 if (!keywords.Any(k => k.Name == prop.Name)) updateProperties.Add(prop);
             });
-            foreach (var _p in updateProperties)
+            foreach (var p in updateProperties)
             {
-                p = _p;
                 switch (p.PropertyType.Name.ToUpper())
                 {
                     case "STRING":
@@ -164,10 +155,9 @@ namespace QualeLor.iService.Data.Common
                 }
                 i++;
             }
-            conditions = "";
-            foreach (var _p in keywords)
+            string conditions = "";
+            foreach (var p in keywords)
             {
-                p = _p;
                 switch (p.PropertyType.Name.ToUpper())
                 {
                     case "STRING":
@@ -189,9 +179,9 @@ namespace QualeLor.iService.Data.Common
             //去掉条件最后一个and
             conditions = conditions.Substring(0, conditions.Length - 5);
             //构建Sql语句
-            updateSql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, columnBuilder.ToString().TrimEnd(','), conditions);
+            string updateSql = string.Format("UPDATE {0} SET {1} WHERE {2}", tableName, columnBuilder.ToString().TrimEnd(','), conditions);
             
-            sqls = new List<string>();
+            List<string> sqls = new List<string>();
             List<object> objs = new List<object>();
             foreach (var item in source)
             {
@@ -200,14 +190,12 @@ namespace QualeLor.iService.Data.Common
                 //填充SET述语
                 foreach (var col in updateProperties)
                 {
-                    p = col;
-                    objs.Add(EscapeValue(p.GetValue(item, null) ?? string.Empty));
+                    objs.Add(EscapeValue(col.GetValue(item, null) ?? string.Empty));
                 }
                 //填充 Conditions ,Keyword 第一个元素一般为 primarykey
                 foreach (var keyword in keywords)
                 {
-                    p = keyword;
-                    objs.Add(EscapeValue(p.GetValue(item, null)));
+                    objs.Add(EscapeValue(keyword.GetValue(item, null)));
                 }
                 sqls.Add(string.Format(updateSql, objs.ToArray()));
             }
@@ -226,10 +214,8 @@ namespace QualeLor.iService.Data.Common
         {
             int i = 0;
             string conditions = "";
-            PropertyInfo p;
-            foreach (var keyword in keywords)
+            foreach (var p in keywords)
             {
-                p = keyword;
                 switch (p.PropertyType.Name.ToUpper())
                 {
                     case "STRING":
@@ -261,8 +247,7 @@ namespace QualeLor.iService.Data.Common
                 //填充 Conditions ,Keyword 第一个元素一般为 primarykey
                 foreach (var keyword in keywords)
                 {
-                    p = keyword;
-                    objs.Add(EscapeValue(p.GetValue(item, null)));
+                    objs.Add(EscapeValue(keyword.GetValue(item, null)));
                 }
                 sqls.Add(string.Format(deleteSql, objs.ToArray()));
             }

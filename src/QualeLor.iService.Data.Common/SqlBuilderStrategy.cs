@@ -16,8 +16,8 @@ namespace QualeLor.iService.Data.Common {
 
         public List<string> BuildSql(T[] source, DbDirections direction) {
             var tables = typeof(T).GetCustomAttributes(typeof(TableAttribute), true) as TableAttribute[] ?? new TableAttribute[] { };
-            var keywords = typeof(T).GetProperties().Cast<PropertyInfo>().SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>().Cast<KeywordAttribute>(), (pi, attr) => pi).ToArray();
-            var columns = typeof(T).GetProperties().Cast<PropertyInfo>().SelectMany(pi => pi.GetCustomAttributes(true).OfType<ColumnAttribute>().Cast<ColumnAttribute>(), (pi, attr) => new { pi, attr }).Where(c => !c.attr.Enabled).Select(c => c.pi).ToArray();
+            var keywords = typeof(T).GetProperties().SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>(), (pi, attr) => pi).ToArray();
+            var columns = typeof(T).GetProperties().SelectMany(pi => pi.GetCustomAttributes(true).OfType<ColumnAttribute>(), (pi, attr) => new { pi, attr }).Where(c => !c.attr.Enabled).Select(c => c.pi).ToArray();
 
             if (source != null && source.Length > 0 && tables.Length > 0 && keywords.Count() > 0) {
                 var tableName = tables[0].Name;
@@ -176,8 +176,8 @@ namespace QualeLor.iService.Data.Common {
         }
         public List<string> BuildSql(T[] source, DbDirections direction) {
             var tables = typeof(T).GetCustomAttributes(typeof(TableAttribute), true) as TableAttribute[] ?? new TableAttribute[] { };
-            var keywords = typeof(T).GetProperties().Cast<PropertyInfo>().SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>().Cast<KeywordAttribute>(), (pi, attr) => pi).ToArray();
-            var columns = typeof(T).GetProperties().Cast<PropertyInfo>().SelectMany(pi => pi.GetCustomAttributes(true).OfType<ColumnAttribute>().Cast<ColumnAttribute>(), (pi, attr) => new { pi, attr }).Where(c => !c.attr.Enabled).Select(c => c.pi).ToArray();
+            var keywords = typeof(T).GetProperties().SelectMany(pi => pi.GetCustomAttributes(true).OfType<KeywordAttribute>(), (pi, attr) => pi).ToArray();
+            var columns = typeof(T).GetProperties().SelectMany(pi => pi.GetCustomAttributes(true).OfType<ColumnAttribute>(), (pi, attr) => new { pi, attr }).Where(c => !c.attr.Enabled).Select(c => c.pi).ToArray();
 
             if (source != null && source.Length > 0 && tables.Length > 0 && keywords.Count() > 0) {
                 var tableName = tables[0].Name;

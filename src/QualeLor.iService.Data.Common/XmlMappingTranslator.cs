@@ -157,15 +157,15 @@ namespace QualeLor.iService.Data.Common
                     item.Add(new XElement(collection.CountAs, rowgroup.Count()));
                 }
 
-                DoTranslate(item, rowgroup.Select(r => r).First(), collection.Items);
+                DoTranslate(item, rowgroup.First(), collection.Items);
 
                 if (collection.Collection != null)
                 {
-                    DoTranslateCollection(item, rowgroup.Select(r => r), collection.Collection);
+                    DoTranslateCollection(item, rowgroup, collection.Collection);
                 }
                 else if (collection.Row != null)
                 {
-                    DoTranslateRow(item, rowgroup.Select(r => r), collection.Row);
+                    DoTranslateRow(item, rowgroup, collection.Row);
                 }
             }
 
