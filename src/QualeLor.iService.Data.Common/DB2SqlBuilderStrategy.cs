@@ -86,12 +86,12 @@ namespace QualeLor.iService.Data.Common
         /// <returns></returns>
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties)
         {
-            string colSQL = this.BuildColumnInsertSql(tableName, keywords, properties);
-            if (string.IsNullOrEmpty(colSQL)) return new List<string>();
+            string insertSql = this.BuildColumnInsertSql(tableName, keywords, properties);
+            if (string.IsNullOrEmpty(insertSql)) return new List<string>();
             List<string> list = new List<string>();
             foreach (T t in source)
             {
-                list.Add(string.Format(colSQL, t.ItemArray(properties).Select(v => EscapeValue(v)).ToArray()));
+                list.Add(string.Format(insertSql, t.ItemArray(properties).Select(v => EscapeValue(v)).ToArray()));
             }
             return list;
         }

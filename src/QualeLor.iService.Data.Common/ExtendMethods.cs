@@ -13,9 +13,9 @@ namespace QualeLor.iService.Data.Common
     {
         public static object[] ItemArray(this object item)
         {
-            PropertyInfo[] pros = item.GetType().GetProperties();
+            PropertyInfo[] properties = item.GetType().GetProperties();
             List<object> list = new List<object>();
-            foreach (var p in pros)
+            foreach (var p in properties)
             {
                 list.Add(p.GetValue(item, null));
             }

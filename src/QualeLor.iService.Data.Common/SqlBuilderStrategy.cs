@@ -202,11 +202,11 @@ namespace QualeLor.iService.Data.Common {
 
         protected virtual List<string> BuildInsertSql(T[] source, string tableName, PropertyInfo[] keywords, PropertyInfo[] properties) {
             var result = new List<string>();
-            var sqlValue = BuildColumnInsertSql(tableName, keywords, properties);
-            if (string.IsNullOrEmpty(sqlValue)) return result;
+            var insertSql = BuildColumnInsertSql(tableName, keywords, properties);
+            if (string.IsNullOrEmpty(insertSql)) return result;
 
             foreach (var o in source) {
-                result.Add(string.Format(sqlValue, EscapeValues(o.ItemArray(properties))));
+                result.Add(string.Format(insertSql, EscapeValues(o.ItemArray(properties))));
             }
             return result;
         }
