@@ -124,13 +124,13 @@ namespace QualeLor.iService.Data.Common
                 DoTranslate(node, rows.First(), collection.Items);
             }
 
+            if (!string.IsNullOrEmpty(collection.CountAs))
+            {
+                node.Add(new XElement(collection.CountAs, rows.Count()));
+            }
+
             if (collection.Row != null)
             {
-                if (!string.IsNullOrEmpty(collection.CountAs))
-                {
-                    node.Add(new XElement(collection.CountAs, rows.Count()));
-                }
-
                 DoTranslateRow(node, rows, collection.Row);
             }
         }
@@ -194,7 +194,7 @@ namespace QualeLor.iService.Data.Common
             else if (keys.Length == 5)
                 return new { value1 = row[keys[0]], value2 = row[keys[1]], value3 = row[keys[2]], value4 = row[keys[3]], value5 = row[keys[4]] };
             else
-                return null;
+                return new { value1 = row[keys[0]], value2 = row[keys[1]], value3 = row[keys[2]], value4 = row[keys[3]], value5 = row[keys[4]], rest = GetDataRowCondition(row, keys.Skip(5).ToArray()) };
         }
     }
 

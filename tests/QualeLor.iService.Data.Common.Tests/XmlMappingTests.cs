@@ -57,6 +57,27 @@ namespace QualeLor.iService.Data.Common.Tests
         }
 
         [Fact]
+        public void GroupsBySixColumnsAndCountsANestedCollectionWithoutRows()
+        {
+            XmlMapping mapping = XmlMappingSource.Parse(@"<XmlMappingSource xmlns='http://www.QualeLor.com/XmlMappingSource.xsd'>
+  <XmlMapping Name='Stamps' Root='Stamps'>
+    <XmlCollection Name='Stamp' Groupby='year,month,day,hour,minute,second'>
+      <XmlElement Name='Second' Mapper='second' />
+      <XmlCollection Name='Lines' CountAs='Count' />
+    </XmlCollection>
+  </XmlMapping>
+</XmlMappingSource>").Get("Stamps");
+            DataTable table = new DataTable();
+            foreach (string column in new[] { "year", "month", "day", "hour", "minute", "second" }) table.Columns.Add(column, typeof(int));
+            table.Rows.Add(2026, 12, 10, 8, 30, 0);
+            table.Rows.Add(2026, 12, 10, 8, 30, 1);
+            table.Rows.Add(2026, 12, 10, 8, 30, 0);
+
+            Assert.Equal("<Stamps><Stamp><Second>0</Second><Lines><Count>2</Count></Lines></Stamp><Stamp><Second>1</Second><Lines><Count>1</Count></Lines></Stamp></Stamps>",
+                XmlMappingTranslator.Translate(table, mapping).ToString(SaveOptions.DisableFormatting));
+        }
+
+        [Fact]
         public void InvalidMissingOrEmptyInputs()
         {
             InvalidCastException invalid = Assert.Throws<InvalidCastException>(() => XmlMappingSource.Parse(
