@@ -135,16 +135,17 @@ namespace QualeLor.iService.Data.Common
             try
             {
                 Open();
-                DbCommand command;
 
                 if (DbTrans == null)
                     DbTrans = connection.BeginTransaction();
 
-                command = connection.CreateCommand();
-                command.Transaction = DbTrans;
-                command.CommandType = CommandType.Text;
-                command.CommandText = sql;
-                resultCount = command.ExecuteNonQuery();
+                using (DbCommand command = connection.CreateCommand())
+                {
+                    command.Transaction = DbTrans;
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = sql;
+                    resultCount = command.ExecuteNonQuery();
+                }
             }
             catch (DbException ex)
             {
@@ -173,7 +174,6 @@ namespace QualeLor.iService.Data.Common
             try
             {
                 Open();
-                DbCommand command;
 
                 if (DbTrans == null)
                     DbTrans = connection.BeginTransaction();
@@ -181,12 +181,14 @@ namespace QualeLor.iService.Data.Common
                 foreach (string s in sqls)
                 {
                     sql = s;
-                    command = connection.CreateCommand();
-                    command.Transaction = DbTrans;
-                    command.CommandType = CommandType.Text;
-                    command.CommandText = s;
-                    LoggerManager.Info(string.Format("[QualeLor.Lib.Data.Common]SQL: {0} Executing...", s));
-                    resultCount += command.ExecuteNonQuery();
+                    using (DbCommand command = connection.CreateCommand())
+                    {
+                        command.Transaction = DbTrans;
+                        command.CommandType = CommandType.Text;
+                        command.CommandText = s;
+                        LoggerManager.Info(string.Format("[QualeLor.Lib.Data.Common]SQL: {0} Executing...", s));
+                        resultCount += command.ExecuteNonQuery();
+                    }
                 }
             }
             catch (DbException ex)
@@ -202,6 +204,7 @@ namespace QualeLor.iService.Data.Common
                 result.IsSuccess = false;
                 result.Message = ex.Message;
 
+                resultCount = 0;
                 LoggerManager.Error(string.Format("[QualeLor.Lib.Data.Common]执行SQL {0} 时发生错误,错误内容：{1}", sql, ex.ToString()));
             }
             finally

@@ -123,11 +123,13 @@ namespace QualeLor.iService.Data.Common
                 {
                     try
                     {
-                        DbCommand command = conn.CreateCommand();
-                        command.Transaction = trans;
-                        command.CommandType = CommandType.Text;
-                        command.CommandText = sql;
-                        i = command.ExecuteNonQuery();
+                        using (DbCommand command = conn.CreateCommand())
+                        {
+                            command.Transaction = trans;
+                            command.CommandType = CommandType.Text;
+                            command.CommandText = sql;
+                            i = command.ExecuteNonQuery();
+                        }
                         trans.Commit();
                     }
                     catch (DbException ex)
@@ -173,14 +175,16 @@ namespace QualeLor.iService.Data.Common
                         foreach (string _sql in sqls)
                         {
                             sql = _sql;
-                            DbCommand comm = conn.CreateCommand();
-                            comm.Transaction = trans;
-                            comm.CommandType = CommandType.Text;
-                            comm.CommandText = _sql;
-                            //记录SQL纪录
-                            LoggerManager.Info(string.Format("[QualeLor.Lib.Data.Common]SQL: {0} Executing...", _sql));
-                            //i:返回影响的行数
-                            i += comm.ExecuteNonQuery();
+                            using (DbCommand comm = conn.CreateCommand())
+                            {
+                                comm.Transaction = trans;
+                                comm.CommandType = CommandType.Text;
+                                comm.CommandText = _sql;
+                                //记录SQL纪录
+                                LoggerManager.Info(string.Format("[QualeLor.Lib.Data.Common]SQL: {0} Executing...", _sql));
+                                //i:返回影响的行数
+                                i += comm.ExecuteNonQuery();
+                            }
                         }
                         trans.Commit();
                     }
@@ -196,6 +200,7 @@ namespace QualeLor.iService.Data.Common
                     {
                         result.IsSuccess = false;
                         result.Message = ex.Message;
+                        i = 0;
                         LoggerManager.Error(string.Format("[QualeLor.Lib.Data.Common]执行查询语句 {0} 时发生错误,错误内容：{1}", sql, ex.ToString()));
                     }
                     finally

@@ -31,7 +31,9 @@ namespace QualeLor.iService.Data.Common.Tests
             {
                 string id = ConnectionPool.Pool.CreateTransaction(TestDb.Name);
                 DbResult result = new DbResult();
-                Assert.False(Work(id).ExecuteSqlQuery(TestDb.Name, "INSERT INTO pool_person VALUES(1, 'Ann')", result));
+                Assert.False(Work(id).ExecuteSqlQuery(new[] { "INSERT INTO pool_person VALUES(3, 'Cy')", "" }, result));
+                Assert.False(result.IsSuccess);
+                Assert.False(ConnectionPool.Pool[id].ExecuteSqlQuery(TestDb.Name, "INSERT INTO pool_person VALUES(1, 'Ann')", result));
                 Assert.Contains("duplicate key", result.Message);
                 ConnectionPool.Pool.Rollback(id);
                 Assert.False(ConnectionPool.Pool.ContainsKey(id));

@@ -33,6 +33,11 @@ namespace QualeLor.iService.Data.Common.Tests
                 Assert.False(result.IsSuccess);
                 Assert.Contains("duplicate key", result.Message);
                 Assert.Equal(2, TestDb.Count("helper_batch"));
+
+                result = new DbResult();
+                Assert.False(DbHelper.ExecuteSqlQuery(TestDb.Name, new[] { "INSERT INTO helper_batch VALUES(3, 'c')", "" }, result));
+                Assert.False(result.IsSuccess);
+                Assert.Equal(2, TestDb.Count("helper_batch"));
             }
             finally
             {
