@@ -27,6 +27,14 @@ namespace QualeLor.iService.Data.Common.Tests
         public DateTime Due { get; set; }
     }
 
+    [Table("builder_tag")]
+    public class BuilderTag
+    {
+        [Keyword]
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
     [Table("builder_nokey")]
     public class BuilderNoKey
     {
@@ -186,6 +194,11 @@ namespace QualeLor.iService.Data.Common.Tests
                 Assert.Equal(new[] { e.Update }, builder.BuildSql(events, DbDirections.Update));
                 Assert.Equal(new[] { e.Delete }, builder.BuildSql(events, DbDirections.Delete));
             }
+
+            BuilderTag[] tags = { new BuilderTag { Id = new Guid("0f8fad5b-d9cb-469f-a165-70867728950e"), Name = "a" } };
+            ISqlBuilderStrategy<BuilderTag[]> db2 = DbSqlBuilderStrategyFactory.CreateBuilder<BuilderTag>(DbTypes.DB2, new DbContext());
+            Assert.Equal(new[] { "UPDATE builder_tag SET Name='a' WHERE Id='0f8fad5b-d9cb-469f-a165-70867728950e'" }, db2.BuildSql(tags, DbDirections.Update));
+            Assert.Equal(new[] { "DELETE FROM builder_tag WHERE Id='0f8fad5b-d9cb-469f-a165-70867728950e'" }, db2.BuildSql(tags, DbDirections.Delete));
         }
 
         private static DataTable KindsTable()
