@@ -194,7 +194,7 @@ namespace QualeLor.iService.Data.Common
             else if (keys.Length == 5)
                 return new { value1 = row[keys[0]], value2 = row[keys[1]], value3 = row[keys[2]], value4 = row[keys[3]], value5 = row[keys[4]] };
             else
-                return new { value1 = row[keys[0]], value2 = row[keys[1]], value3 = row[keys[2]], value4 = row[keys[3]], value5 = row[keys[4]], rest = GetDataRowCondition(row, keys.Skip(5).ToArray()) };
+                return new { first = GetDataRowCondition(row, keys.Take(5).ToArray()), rest = GetDataRowCondition(row, keys.Skip(5).ToArray()) };
         }
     }
 
